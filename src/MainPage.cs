@@ -50,6 +50,7 @@ namespace QuickRecorder
 			VisualStateManager.GoToState(this, "NoLabel", false);
 
 			int lastPage = Utils.GetVariableSafely("LastViewPage", 0);
+			mPivot.SelectedIndex = lastPage;
 			FileManager.LoadData();
 			// Goes through the setter, so a stored value that matches the field default is neither
 			// saved again nor announced.

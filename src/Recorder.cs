@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Threading;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Phone.Shell;
@@ -38,11 +39,13 @@ namespace QuickRecorder
 		{
 			var bufferSize = microphone.GetSampleSizeInBytes(microphone.BufferDuration);
 			var buffer = new byte[bufferSize];
-			microphone.GetData(buffer);
+			// BufferReady can come before a whole buffer is ready, so only what GetData read is
+			// kept and counted.
+			Array.Resize(ref buffer, microphone.GetData(buffer));
 			memoBufferCollection.Add(buffer);
 
-			mTimeRecorded += microphone.BufferDuration;
-			mTotalTimeRecorded += microphone.BufferDuration;
+			mTimeRecorded += microphone.GetSampleDuration(buffer.Length);
+			mTotalTimeRecorded += microphone.GetSampleDuration(buffer.Length);
 
 			if (mSaveId < 0)
 			{
@@ -163,10 +166,9 @@ namespace QuickRecorder
 
             if (mSaveId < 0)
             {
-                // Every collected buffer is bufferSize long, so the total is count times
-                // bufferSize plus the tail. For example, 3 buffers of 3200 bytes and a tail of 800
-                // give 10400 bytes.
-                var length = (memoBufferCollection.Count * bufferSize) + lastReadBytes;
+                // The total is the collected buffers' lengths plus the tail. For example, 3
+                // buffers of 3200 bytes and a tail of 800 give 10400 bytes.
+                var length = memoBufferCollection.Sum(b => b.Length) + lastReadBytes;
                 var index = 0;
                 buff = new byte[length];
                 for (int i = 0; i < memoBufferCollection.Count; i++)

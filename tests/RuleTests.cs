@@ -1,0 +1,133 @@
+using System;
+using System.Globalization;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Xml.Linq;
+using Xunit;
+
+namespace QuickRecorder.Tests
+{
+    public class RuleTests
+    {
+        public RuleTests()
+        {
+            Store.Clean();
+        }
+
+        private static RecordingInfo Memo(int id, int day)
+        {
+            return new RecordingInfo(id, "memo " + id, new DateTime(2026, 1, day), TimeSpan.FromSeconds(id));
+        }
+
+        private static bool Saved()
+        {
+            using (var storage = Store.Open())
+                return storage.FileExists("recordings.xml");
+        }
+
+        [Fact]
+        public void NextFileIdMovesPastTheHighestIdAndKeepsRisingAfterADelete()
+        {
+            FileManager.AddRecording(Memo(3, 1));
+            var seven = Memo(7, 2);
+            FileManager.AddRecording(seven);
+            Assert.Equal(8, FileManager.NextFileId());
+            FileManager.RemoveRecording(seven);
+            Assert.Equal(9, FileManager.NextFileId());
+        }
+
+        [Fact]
+        public void LoadDataKeepsTheMemosBeforeAMalformedOneAndDoesNotReadAgain()
+        {
+            Store.Write("recordings.xml", Encoding.UTF8.GetBytes(
+                "<Recordings><Recording Id='1' Name='a' Date='10' Duration='20'/><Recording Id='2' Name='b' Date='x' Duration='20'/>"
+                + "<Recording Id='3' Name='c' Date='10' Duration='20'/></Recordings>"));
+            Store.SetFileManager("IsLoaded", false);
+            FileManager.LoadData();
+            var memo = Assert.Single(FileManager.Recordings);
+            Assert.Equal(new[] { 1, 10L, 20L }, new[] { memo.Id, memo.Date.Ticks, memo.Duration.Ticks });
+
+            Store.Write("recordings.xml", Encoding.UTF8.GetBytes("<Recordings/>"));
+            FileManager.LoadData();
+            Assert.Same(memo, Assert.Single(FileManager.Recordings));
+        }
+
+        [Fact]
+        public void SaveDataWritesOnlyAfterAChangeNewestFirst()
+        {
+            var older = Memo(1, 1);
+            var newer = Memo(2, 2);
+            FileManager.Recordings.Add(newer);
+            FileManager.Recordings.Add(older);
+            FileManager.SaveData();
+            Assert.False(Saved());
+
+            Action[] changes =
+            {
+                () => FileManager.AddRecording(Memo(3, 3)),
+                () => FileManager.RenameRecording(null),
+                () => FileManager.RemoveRecording(FileManager.Recordings[0]),
+                () => FileManager.RemoveAll(),
+            };
+            foreach (var change in changes)
+            {
+                change();
+                FileManager.SaveData();
+                Assert.True(Saved());
+                var ids = XElement.Load(Store.Open().OpenFile("recordings.xml", System.IO.FileMode.Open))
+                    .Elements().Select(e => (int)e.Attribute("Id"));
+                Assert.Equal(FileManager.Recordings.OrderByDescending(r => r.Date).Select(r => r.Id), ids);
+                Store.Open().DeleteFile("recordings.xml");
+                FileManager.SaveData();
+                Assert.False(Saved());
+            }
+        }
+
+        [Fact]
+        public void RemoveRecordingDeletesTheChunksUpToTheFirstMissingOne()
+        {
+            foreach (var name in new[] { "5-0", "5-1", "5-3", "6-0" })
+                Store.Write(name, new byte[] { 1 });
+            var memo = Memo(5, 1);
+            FileManager.AddRecording(memo);
+            FileManager.RemoveRecording(memo);
+            Assert.Empty(FileManager.Recordings);
+            Assert.Equal(new[] { "5-3", "6-0" }, Store.Open().GetFileNames().OrderBy(n => n));
+        }
+
+        [Theory]
+        [InlineData(400, "0m 1s")]
+        [InlineData(3723000, "2m 3s")]
+        public void RightDescriptionShowsMinutesAndSeconds(int milliseconds, string shown)
+        {
+            Assert.Equal(shown, new RecordingInfo(1, "", DateTime.Now, TimeSpan.FromMilliseconds(milliseconds)).RightDescription);
+        }
+
+        [Fact]
+        public void ConvertersMapToVisibility()
+        {
+            var empty = new EmptyToShowConverter();
+            Assert.Equal(Visibility.Collapsed, empty.Convert(2, null, null, CultureInfo.InvariantCulture));
+            Assert.Equal(Visibility.Visible, empty.Convert(0, null, null, CultureInfo.InvariantCulture));
+            Assert.Equal(Visibility.Visible, empty.Convert("2", null, null, CultureInfo.InvariantCulture));
+
+            var boolean = new BooleanToVisibilityConverter();
+            Assert.Equal(Visibility.Visible, boolean.Convert(true, null, null, CultureInfo.InvariantCulture));
+            Assert.Equal(Visibility.Collapsed, boolean.Convert(true, null, "1", CultureInfo.InvariantCulture));
+            foreach (var parameter in new[] { null, "1" })
+                foreach (var value in new[] { true, false })
+                    Assert.Equal(value, boolean.ConvertBack(boolean.Convert(value, null, parameter, null), null, parameter, null));
+        }
+
+        [Fact]
+        public void GetVariableSafelyFallsBackOnAMissingKeyOrAnotherType()
+        {
+            IsolatedStorageSettings.ApplicationSettings["RuleTests"] = "text";
+            Assert.Equal("text", Utils.GetVariableSafely("RuleTests", "fallback"));
+            Assert.Equal(5, Utils.GetVariableSafely("RuleTests", 5));
+            Assert.Equal(5, Utils.GetVariableSafely("RuleTests missing", 5));
+        }
+    }
+}
