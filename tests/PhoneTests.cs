@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Xml.Linq;
 using Microsoft.Phone;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -66,16 +65,12 @@ namespace QuickRecorder.Tests
 
         private static byte[] Chunks(int id)
         {
+            var bytes = new MemoryStream();
             using (var storage = Store.Open())
-                return Enumerable.Range(0, 9).Select(i => id + "-" + i).TakeWhile(storage.FileExists)
-                    .SelectMany(name => { using (var file = storage.OpenFile(name, FileMode.Open)) { var bytes = new byte[file.Length]; file.ReadExactly(bytes); return bytes; } }).ToArray();
-        }
-
-        private static XElement SavedList()
-        {
-            using (var storage = Store.Open())
-            using (var file = storage.OpenFile("recordings.xml", FileMode.Open))
-                return XElement.Load(file);
+                for (var i = 0; storage.FileExists(id + "-" + i); i++)
+                    using (var file = storage.OpenFile(id + "-" + i, FileMode.Open))
+                        file.CopyTo(bytes);
+            return bytes.ToArray();
         }
 
         private static MenuItem MenuItem(UIElement element, string header)
@@ -111,8 +106,7 @@ namespace QuickRecorder.Tests
             Assert.Same(memo, ((FrameworkElement)list.Items[0]).DataContext);
             Assert.Equal(memo.Date.ToString(), memo.Name);
             Assert.Equal(12, memo.Duration.TotalSeconds, 1);
-            using (var storage = Store.Open())
-                Assert.Equal(new[] { true, true, false }, new[] { 0, 1, 2 }.Select(i => storage.FileExists(memo.Id + "-" + i)));
+            Assert.Equal(new[] { true, true, false }, new[] { 0, 1, 2 }.Select(i => Store.Exists(memo.Id + "-" + i)));
             Assert.Equal(pcm, Chunks(memo.Id));
         }
 
@@ -165,7 +159,7 @@ namespace QuickRecorder.Tests
             Assert.Equal("groceries", ((Panel)row.FindName("RecordingGrid")).Children.OfType<TextBlock>().First().Text);
             Phone.Deactivate();
             Phone.Activate();
-            Assert.Equal("groceries", (string)SavedList().Elements().First(e => (int)e.Attribute("Id") == memo.Id).Attribute("Name"));
+            Assert.Equal("groceries", (string)Store.SavedList().Elements().First(e => (int)e.Attribute("Id") == memo.Id).Attribute("Name"));
         }
 
         [Fact]
@@ -203,14 +197,12 @@ namespace QuickRecorder.Tests
             var count = FileManager.Recordings.Count;
             Phone.Press(recordArea);
             Phone.Say(Pcm(1));
-            using (var storage = Store.Open())
-                storage.DeleteFile("__ApplicationSettings");
+            Store.Delete("__ApplicationSettings");
             Phone.Deactivate();
             Phone.Activate();
             Assert.Equal(count + 1, FileManager.Recordings.Count);
-            Assert.Contains(SavedList().Elements(), e => (int)e.Attribute("Id") == FileManager.Recordings[0].Id);
-            using (var storage = Store.Open())
-                Assert.True(storage.FileExists("__ApplicationSettings"));
+            Assert.Contains(Store.SavedList().Elements(), e => (int)e.Attribute("Id") == FileManager.Recordings[0].Id);
+            Assert.True(Store.Exists("__ApplicationSettings"));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Xml.Linq;
 using Xunit;
 
 namespace QuickRecorder.Tests
@@ -19,12 +18,6 @@ namespace QuickRecorder.Tests
         private static RecordingInfo Memo(int id, int day)
         {
             return new RecordingInfo(id, "memo " + id, new DateTime(2026, 1, day), TimeSpan.FromSeconds(id));
-        }
-
-        private static bool Saved()
-        {
-            using (var storage = Store.Open())
-                return storage.FileExists("recordings.xml");
         }
 
         [Fact]
@@ -62,7 +55,7 @@ namespace QuickRecorder.Tests
             FileManager.Recordings.Add(newer);
             FileManager.Recordings.Add(older);
             FileManager.SaveData();
-            Assert.False(Saved());
+            Assert.False(Store.Exists("recordings.xml"));
 
             Action[] changes =
             {
@@ -75,13 +68,12 @@ namespace QuickRecorder.Tests
             {
                 change();
                 FileManager.SaveData();
-                Assert.True(Saved());
-                var ids = XElement.Load(Store.Open().OpenFile("recordings.xml", System.IO.FileMode.Open))
-                    .Elements().Select(e => (int)e.Attribute("Id"));
-                Assert.Equal(FileManager.Recordings.OrderByDescending(r => r.Date).Select(r => r.Id), ids);
-                Store.Open().DeleteFile("recordings.xml");
+                Assert.True(Store.Exists("recordings.xml"));
+                Assert.Equal(FileManager.Recordings.OrderByDescending(r => r.Date).Select(r => r.Id),
+                    Store.SavedList().Elements().Select(e => (int)e.Attribute("Id")));
+                Store.Delete("recordings.xml");
                 FileManager.SaveData();
-                Assert.False(Saved());
+                Assert.False(Store.Exists("recordings.xml"));
             }
         }
 
@@ -94,7 +86,8 @@ namespace QuickRecorder.Tests
             FileManager.AddRecording(memo);
             FileManager.RemoveRecording(memo);
             Assert.Empty(FileManager.Recordings);
-            Assert.Equal(new[] { "5-3", "6-0" }, Store.Open().GetFileNames().OrderBy(n => n));
+            using (var storage = Store.Open())
+                Assert.Equal(new[] { "5-3", "6-0" }, storage.GetFileNames().OrderBy(n => n));
         }
 
         [Theory]

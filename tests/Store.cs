@@ -1,5 +1,7 @@
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Xml.Linq;
 using QuickRecorder;
 using Xunit;
 
@@ -37,6 +39,25 @@ namespace QuickRecorder.Tests
                 property.SetValue(null, value);
             else
                 typeof(FileManager).GetField(member, flags).SetValue(null, value);
+        }
+
+        internal static bool Exists(string name)
+        {
+            using (var storage = Open())
+                return storage.FileExists(name);
+        }
+
+        internal static XElement SavedList()
+        {
+            using (var storage = Open())
+            using (var file = storage.OpenFile("recordings.xml", FileMode.Open))
+                return XElement.Load(file);
+        }
+
+        internal static void Delete(string name)
+        {
+            using (var storage = Open())
+                storage.DeleteFile(name);
         }
 
         internal static void Write(string name, byte[] bytes)
