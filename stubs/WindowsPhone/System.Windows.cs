@@ -139,11 +139,8 @@ namespace System.Windows
 
     public static class VisualStateManager
     {
-        internal static string LastState;
-
         public static bool GoToState(Control control, string stateName, bool useTransitions)
         {
-            LastState = stateName;
             return true;
         }
     }
