@@ -9,6 +9,8 @@ namespace QuickRecorder {
   internal class FileManager {
     static int mId;
     static bool modified;
+    // Set when the stored list could not be read, until a save has kept that file aside.
+    static bool unreadable;
     public static ObservableCollection<RecordingInfo> Recordings { get; private set; }
     static bool IsLoaded { get; set; }
     static FileManager() {
@@ -17,10 +19,14 @@ namespace QuickRecorder {
     }
     internal static int NextFileId() {
       // Numbers only move forward: mId is raised past the highest Id in the list, so with Ids 3
-      // and 7 it returns 8 and the next call 9, even after recordings are deleted.
+      // and 7 it returns 8 and the next call 9, even after recordings are deleted. An Id whose
+      // chunks are still stored, as after an unreadable list, is skipped too.
       foreach (RecordingInfo recording in Recordings)
         if (mId <= recording.Id)
           mId = recording.Id + 1;
+      using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+        while (storage.FileExists(mId + "-0"))
+          mId++;
       return mId++;
     }
     internal static void LoadData() {
@@ -47,18 +53,23 @@ namespace QuickRecorder {
                 foreach (var item in items)
                   Recordings.Add(item);
               } catch {
+                unreadable = true;
               }
             }
       } catch {
+        unreadable = true;
       }
     }
     internal static void SaveData() {
-      // Nothing is written unless Add, Rename or Remove ran since the last save.
+      // Nothing is written unless Add, Rename or Remove ran since the last save that succeeded.
       if (!modified)
         return;
-      modified = false;
       try {
         using (var storage = IsolatedStorageFile.GetUserStoreForApplication()) {
+          // A list that could not be read is kept as recordings.bad.xml before it is overwritten.
+          if (unreadable && storage.FileExists("recordings.xml"))
+            storage.CopyFile("recordings.xml", "recordings.bad.xml", true);
+          unreadable = false;
           var xml = new XElement("Recordings");
           // Newest first, matching the order AddRecording inserts at.
           var recordings = from r in Recordings orderby r.Date descending select r;
@@ -74,6 +85,7 @@ namespace QuickRecorder {
           // FileMode.Create truncates the old file, so the whole list is rewritten each time.
           using (var stream = new StreamWriter(new IsolatedStorageFileStream("recordings.xml", FileMode.Create, storage)))
             xml.Save(stream);
+          modified = false;
         }
       } catch {
       }

@@ -168,6 +168,9 @@ namespace QuickRecorder
 			}
 			mPlayback.Stop();
             mRecorder.StopRecord();
+			// A take that was cut short leaves the list and the page out of their recording state too.
+			mListBox.IsEnabled = true;
+			VisualStateManager.GoToState(this, "Normal", false);
 		}
 
 		private void RepeatButton_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
@@ -75,6 +76,34 @@ namespace QuickRecorder.Tests
                 FileManager.SaveData();
                 Assert.False(Store.Exists("recordings.xml"));
             }
+
+            // A write that fails leaves the change for the next save.
+            FileManager.AddRecording(Memo(4, 4));
+            using (var storage = Store.Open())
+                storage.CreateDirectory("recordings.xml");
+            FileManager.SaveData();
+            using (var storage = Store.Open())
+                storage.DeleteDirectory("recordings.xml");
+            FileManager.SaveData();
+            Assert.Equal(4, (int)Assert.Single(Store.SavedList().Elements()).Attribute("Id"));
+        }
+
+        [Fact]
+        public void AnUnreadableListIsKeptAsideAndItsChunksAreNotReused()
+        {
+            const string damaged = "<Recordings><Recording Id='0' Name='a' Date='10' Dura";
+            Store.Write("recordings.xml", Encoding.UTF8.GetBytes(damaged));
+            Store.Write("0-0", new byte[] { 1 });
+            Store.SetFileManager("IsLoaded", false);
+            FileManager.LoadData();
+            Assert.Empty(FileManager.Recordings);
+            Assert.Equal(1, FileManager.NextFileId());
+            FileManager.AddRecording(Memo(1, 1));
+            FileManager.SaveData();
+            using (var storage = Store.Open())
+            using (var reader = new StreamReader(storage.OpenFile("recordings.bad.xml", FileMode.Open)))
+                Assert.Equal(damaged, reader.ReadToEnd());
+            Assert.Equal(1, (int)Assert.Single(Store.SavedList().Elements()).Attribute("Id"));
         }
 
         [Fact]
