@@ -28,6 +28,7 @@ namespace QuickRecorder.Tests
             FileManager.Recordings.Clear();
             SetFileManager("IsLoaded", true);
             SetFileManager("modified", false);
+            SetFileManager("unreadable", false);
             SetFileManager("mId", 0);
         }
 
