@@ -109,10 +109,10 @@ namespace QuickRecorder
             // Create the frame but don't set it as RootVisual yet; this allows the splash
             // screen to remain active until the application is ready to render.
             RootFrame = new PhoneApplicationFrame();
-			((Frame)RootFrame).Navigated += new NavigatedEventHandler(CompleteInitializePhoneApplication);
+			RootFrame.Navigated += new NavigatedEventHandler(CompleteInitializePhoneApplication);
 
             // Handle navigation failures
-			((Frame)RootFrame).NavigationFailed += new NavigationFailedEventHandler(RootFrame_NavigationFailed);
+			RootFrame.NavigationFailed += new NavigationFailedEventHandler(RootFrame_NavigationFailed);
 
             // Ensure we don't initialize again;
             phoneApplicationInitialized = true;
@@ -126,7 +126,7 @@ namespace QuickRecorder
                 RootVisual = RootFrame;
 
             // Remove this handler since it is no longer needed;
-            ((Frame)RootFrame).Navigated -= new NavigatedEventHandler(CompleteInitializePhoneApplication);
+            RootFrame.Navigated -= new NavigatedEventHandler(CompleteInitializePhoneApplication);
         }
         #endregion
     }
