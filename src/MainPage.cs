@@ -49,8 +49,7 @@ namespace QuickRecorder
 			// the page is first shown.
 			VisualStateManager.GoToState(this, "NoLabel", false);
 
-			int lastPage = Utils.GetVariableSafely("LastViewPage", 0);
-			mPivot.SelectedIndex = lastPage;
+			mPivot.SelectedIndex = Utils.GetVariableSafely("LastViewPage", 0);
 			FileManager.LoadData();
 			// Goes through the setter, so a stored value that matches the field default is neither
 			// saved again nor announced.
@@ -304,11 +303,11 @@ namespace QuickRecorder
             {
                 return;
             }
-            var btn = mi.Tag as RecordingInfo;
-            if (btn == null) {
+            var info = mi.Tag as RecordingInfo;
+            if (info == null) {
                 return;
             }
-            FileManager.RemoveRecording(btn);
+            FileManager.RemoveRecording(info);
         }
 
         private void PlayButton_Click(object sender, RoutedEventArgs e)
